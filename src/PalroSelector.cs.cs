@@ -642,12 +642,12 @@ public class PalroSelector
 				// TCP/IPのポートが占有されており、新しくソケットを開くことが出来ない。
 				Console.WriteLine(exSendSocket.ErrorCode.ToString() + ":" + exSendSocket.Message);
 				// 10048 is the Windows socket error for an address already in use. Only when
-				// another process holds palroPort does the search stop; a port held by this
+				// another process holds selectorPort does the search stop; a port held by this
 				// process counts as free.
 				if(exSendSocket.ErrorCode == 10048)
 				{
 					//ブロードキャスト用ポートを使用しているプロセスを調べる。
-					List<Processes.ProcessPort> ProcessPortList = Processes.ProcessPortHelper.GetCurrentProccessPort(palroPort);
+					List<Processes.ProcessPort> ProcessPortList = Processes.ProcessPortHelper.GetCurrentProccessPort(selectorPort);
 
 					//一つもなければ使用中ではない。
 					if (ProcessPortList.Count == 0)

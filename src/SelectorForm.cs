@@ -508,6 +508,7 @@ namespace PalroSelector
             if (ret == 0)
             {
                 launchApp = true;
+                (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                 // OK
                 pictureBox1.Image = (Image)Properties.Resources.palroled;
                 mainClass.AppWakeupReady(selectedEP, strIP);
@@ -519,6 +520,7 @@ namespace PalroSelector
             else if (ret == 2)
             {
                 launchApp = true;
+                (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                 pictureBox1.Image = (Image)Properties.Resources.palroled;
                 mainClass.AppWakeupReady(selectedEP, strIP);
 
@@ -615,6 +617,7 @@ namespace PalroSelector
                 if (ret == 0)
                 {
                     launchApp = true;
+                    (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                     // OK
                     pictureBox1.Image = (Image)Properties.Resources.palroled;
                     mainClass.AppWakeupReady(selectedEP, selectedPalro);
@@ -627,6 +630,7 @@ namespace PalroSelector
                 {
                     // Unlike 0, this case does not call AppWakeupReady here.
                     launchApp = true;
+                    (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                     // OK ただしソフトアプリ配布の際に送られてくる
                     pictureBox1.Image = (Image)Properties.Resources.palroled;
                 }
