@@ -6,5 +6,4 @@ cd "$(dirname "$0")/.."
 dotnet build PalroSelector.slnx
 bash stubs/network.sh
 runner=$(dotnet nuget locals global-packages --list | sed 's/^[^:]*: *//')/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
-ip netns exec pc xvfb-run -a mono "$runner" tests/PalroSelector.Tests/bin/Debug/net48/PalroSelector.Tests.dll -noappdomain "$@" \
-  | tee /dev/stderr | awk -F'[:,] *' '/Total:/ { print $3 - $5 - $7 - $9 " passed, " $5 + $7 " failed" }'
+ip netns exec pc xvfb-run -a mono "$runner" tests/PalroSelector.Tests/bin/Debug/net48/PalroSelector.Tests.dll -noappdomain "$@"

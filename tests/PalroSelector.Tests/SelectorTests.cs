@@ -113,6 +113,9 @@ namespace SelectorTests
                 disabledWhileShown = Ui(form, () => !Button(form, "btnConn").Enabled);
                 Ui(box, () => box.Close());
                 Until(() => Ui(form, () => Button(form, "btnConn").Enabled));
+                // Mono leaves a closed message box undisposed; its finalizer would lay out the dialog
+                // after the dialog's images are gone.
+                Ui(form, () => box.Dispose());
                 entryKept = Ui(form, () => form.Controls["textBox"].Visible);
                 Click(form, "btnNotConn");
                 listBack = Ui(form, () => form.Controls["lvSelectTarget"].Visible && !form.Controls["textBox"].Visible);
