@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using PalroSelector;
@@ -33,14 +35,27 @@ namespace SelectorTests
             string[] names = null;
             string ret = Show(sel, () => sel.ShowSelector(null, Cmd), form =>
             {
+                // Once the robots' replies are being read: three replies that list nothing, the first
+                // robot heard again, and a five-field reply from this address that lists S0099.
+                Until(() => Ui(form, () => Items(form).Length > 1));
+                using (UdpClient fake = new UdpClient())
+                {
+                    foreach (string reply in new[] { "ACK HOSTNAME palro-x Xavier", "NAK HOSTNAME palro-y Yuri S0098",
+                                                     "ACK HOSTNAME palro-z Zed Zed S0097", "ACK HOSTNAME palro-a Alice S0001",
+                                                     "ACK HOSTNAME palro-w Walter S0099" })
+                    {
+                        byte[] bytes = Encoding.UTF8.GetBytes(reply);
+                        fake.Send(bytes, bytes.Length, "198.51.100.1", 50071);
+                    }
+                }
                 UntilSearched(form);
                 serials = Ui(form, () => Items(form).Select(i => i.SubItems[3].Text).ToArray());
                 names = Ui(form, () => Items(form).Select(i => i.Text).ToArray());
                 Click(form, "btnCancel");
             });
             Assert.Equal("", ret);
-            Assert.Equal(new[] { "S0001", "S0002", "S0003", "S0004", "S0005", "S0006" }, serials.Take(6).OrderBy(s => s));
-            Assert.Equal(7, serials.Length);
+            Assert.Equal(new[] { "S0001", "S0002", "S0003", "S0004", "S0005", "S0006", "S0099" }, serials.Take(7).OrderBy(s => s));
+            Assert.Equal(8, serials.Length);
             Assert.Equal("その他...", names.Last());
         }
 
@@ -344,7 +359,10 @@ namespace SelectorTests
                 catch (Exception e)
                 {
                     error = e;
-                    form.FormClose();
+                    if (form.IsHandleCreated)
+                    {
+                        form.FormClose();
+                    }
                 }
             });
             driver.IsBackground = true;
