@@ -324,17 +324,22 @@ namespace SelectorTests
 
         private static readonly string LogDir = Environment.GetEnvironmentVariable("PALRO_LOG_DIR") ?? "/tmp/palro-robots";
 
+        /// <summary>The messages the robot has logged.</summary>
+        private static string[] Received(string serial)
+        {
+            return File.ReadAllLines(Path.Combine(LogDir, serial + ".log")).Where(l => l.StartsWith("RECV ")).ToArray();
+        }
+
         /// <summary>How many messages the robot has logged that end with the text.</summary>
         private static int Count(string serial, string text)
         {
-            return File.ReadAllLines(Path.Combine(LogDir, serial + ".log")).Count(l => l.StartsWith("RECV ") && l.EndsWith(" " + text));
+            return Received(serial).Count(l => l.EndsWith(" " + text));
         }
 
         /// <summary>How many messages other than the search and keep-alive the robot has logged.</summary>
         private static int Requests(string serial)
         {
-            return File.ReadAllLines(Path.Combine(LogDir, serial + ".log")).Count(l => l.StartsWith("RECV "))
-                   - Count(serial, "REQ HOSTNAME") - Count(serial, "REQ ALIVE");
+            return Received(serial).Count(l => !l.EndsWith(" REQ HOSTNAME") && !l.EndsWith(" REQ ALIVE"));
         }
 
         private static SelectorForm FormOf(Selector selector)
