@@ -519,10 +519,6 @@ public class PalroSelector
 
 		m_bAddressAlreadyInUse = false;
 
-		Socket			sock		= new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
-		sock.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.Broadcast, 1);
-		sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
-
 		IPInterfaceProperties tIPInterface = ni.GetIPProperties();
 
 		IPAddress	targetIP  = IPAddress.Parse(broadcastAddr);
@@ -531,6 +527,10 @@ public class PalroSelector
 
 		foreach(UnicastIPAddressInformation addressInformation in tIPInterface.UnicastAddresses)
 		{
+			// A socket can be bound only once, so each address gets its own, closed when the pass ends.
+			using Socket	sock		= new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
+			sock.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.Broadcast, 1);
+			sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
 			IPEndPoint sendEndPoint1 = new IPEndPoint(addressInformation.Address, palroPort);
 			try
 			{
@@ -868,14 +868,14 @@ public class PalroSelector
 
 		try
 		{
-			UdpClient recvSock = new UdpClient(selectorPort);
+			using UdpClient recvSock = new UdpClient(selectorPort);
 
 			recvSock.DontFragment = true;
 			// Each of the three tries can wait up to 60000 ms for a reply, so without any answer
 			// this call can block for about three minutes.
 			recvSock.Client.ReceiveTimeout = 60000;
 
-			Socket sendSock = new Socket(
+			using Socket sendSock = new Socket(
 				AddressFamily.InterNetwork,
 				SocketType.Dgram,
 				ProtocolType.Udp);
@@ -946,7 +946,7 @@ public class PalroSelector
 			mainForm.SetFromStyleDirectLaunchEndFailure();
 		}
 		
-		if(tryCount == 5)
+		if(tryCount == 3)
 		{
 			mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
 			mainForm.SetFromStyleDirectLaunchEndFailure();
@@ -978,12 +978,12 @@ public class PalroSelector
 		
 		try
 		{
-			UdpClient recvSock = new UdpClient(selectorPort);
+			using UdpClient recvSock = new UdpClient(selectorPort);
 
 			recvSock.DontFragment = true;
 			recvSock.Client.ReceiveTimeout = 60000;
 
-			Socket sendSock = new Socket(
+			using Socket sendSock = new Socket(
 				AddressFamily.InterNetwork,
 				SocketType.Dgram,
 				ProtocolType.Udp);
@@ -1049,7 +1049,7 @@ public class PalroSelector
 			mainForm.SetFromStyleDirectLaunchEndFailure();
 		}
 		
-		if(tryCount == 5)
+		if(tryCount == 3)
 		{
 			mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
 			mainForm.SetFromStyleDirectLaunchEndFailure();
@@ -1079,14 +1079,14 @@ public class PalroSelector
 		
 		try
 		{
-			UdpClient recvSock = new UdpClient(selectorPort);
+			using UdpClient recvSock = new UdpClient(selectorPort);
 			
 			recvSock.DontFragment = true;
 			// CancelAuth waits at most 3000 ms per try, not 60000, so three tries cost at most
 			// about 9 seconds.
 			recvSock.Client.ReceiveTimeout = 3000;
 
-			Socket sendSock = new Socket(
+			using Socket sendSock = new Socket(
 				AddressFamily.InterNetwork,
 				SocketType.Dgram,
 				ProtocolType.Udp);
@@ -1141,7 +1141,7 @@ public class PalroSelector
 			mainForm.SetFromStyleDirectLaunchEndFailure();
 		}
 		
-		if(tryCount == 5)
+		if(tryCount == 3)
 		{
 			mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
 			mainForm.SetFromStyleDirectLaunchEndFailure();
@@ -1193,14 +1193,14 @@ public class PalroSelector
 
 		try
 		{
-			UdpClient recvSock = new UdpClient(selectorPort);
+			using UdpClient recvSock = new UdpClient(selectorPort);
 			
 			recvSock.DontFragment = true;
 			// With a one-second receive timeout, three unanswered tries take about three seconds
 			// and then count as success below.
 			recvSock.Client.ReceiveTimeout = 1000;
 
-			Socket sendSock = new Socket(
+			using Socket sendSock = new Socket(
 				AddressFamily.InterNetwork,
 				SocketType.Dgram,
 				ProtocolType.Udp);
@@ -1400,10 +1400,11 @@ public class PalroSelector
 		bool bIsReady = false;
 		// The receive socket is bound to selectorPort, the same port used by the search and the
 		// request methods; those sockets must already be closed when this thread starts, or this
-		// constructor throws and the thread ends without showing any message.
-		UdpClient recvSock = new UdpClient(selectorPort);
+		// constructor throws and the timeout message below is shown.
+		UdpClient recvSock = null;
 		try
 		{
+			recvSock = new UdpClient(selectorPort);
 			recvSock.DontFragment = true;
 			recvSock.Client.ReceiveTimeout = 60000;
 
@@ -1446,7 +1447,7 @@ public class PalroSelector
 			mainForm.SetFromStyleDirectLaunchEndFailure();
 		}
 
-		recvSock.Close();
+		recvSock?.Close();
 	}
 	
 	/******************************************************
@@ -1465,7 +1466,7 @@ public class PalroSelector
 			bool bRetryFlag = true;
 			byte[] recvdone = System.Text.Encoding.UTF8.GetBytes("ACK READY CTRP");
 			
-			UdpClient recvSock = new UdpClient(selectorPort);
+			using UdpClient recvSock = new UdpClient(selectorPort);
 			recvSock.DontFragment = true;
 			recvSock.Client.ReceiveTimeout = 5000;
 			

@@ -852,6 +852,7 @@ namespace PalroSelector
                 }
                 catch (Exception e)
                 {
+                    tcpclilv?.Close();
                     Console.WriteLine(e.Message);
                     Console.WriteLine("lv start failure.");
 
@@ -866,7 +867,7 @@ namespace PalroSelector
                     SetDescription(mainClass.notice_lost_01, mainClass.notice_lost_02, mainClass.notice_lost_03);
                     SetFromStyleDirectLaunchEndFailure();
 
-                    // Nothing was opened on this path, so the loop returns without the socket
+                    // The failed client was closed above, so the loop returns without the socket
                     // cleanup at the end of the method.
                     return;
                 }
@@ -1037,8 +1038,17 @@ namespace PalroSelector
             for (int i = 0; i < 3; i++)
             {
                 // An address that cannot be parsed or resolved makes Send throw rather than return
-                // a status.
-                var result = ping.Send(address, 1000);
+                // a status; it counts as no answer and is not tried again.
+                PingReply result;
+                try
+                {
+                    result = ping.Send(address, 1000);
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine(e.Message);
+                    break;
+                }
                 if (result.Status == System.Net.NetworkInformation.IPStatus.Success)
                 {
                     isSuccess = true;

@@ -113,31 +113,36 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job3_UnansweredPingShowsAMessageAndKeepsTheEntry()
+        public void Job3_UnansweredOrUnparsableAddressShowsAMessageAndKeepsTheEntry()
         {
-            string[] boxTexts = null;
-            bool disabledWhileShown = false, entryKept = false, listBack = false;
+            int noticesShownWithConnectDisabled = 0;
+            bool entryKept = false, listBack = false;
             Show(sel, () => sel.ShowSelector(null, Cmd), form =>
             {
                 OpenAddressEntry(form);
-                Ui(form, () => form.Controls["textBox"].Text = "198.51.100.99");
-                Click(form, "btnConn");
-                Form box = null;
-                Until(() => (box = Ui(form, () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible))) != null);
-                boxTexts = Ui(box, () => Texts(box));
-                disabledWhileShown = Ui(form, () => !Button(form, "btnConn").Enabled);
-                Ui(box, () => box.Close());
-                Until(() => Ui(form, () => Button(form, "btnConn").Enabled));
-                // Mono leaves a closed message box undisposed; its finalizer would lay out the dialog
-                // after the dialog's images are gone.
-                Ui(form, () => box.Dispose());
+                // An address that does not answer, then one that Ping cannot parse and throws for.
+                foreach (string address in new[] { "198.51.100.99", "198.51.100.3:50070" })
+                {
+                    Ui(form, () => form.Controls["textBox"].Text = address);
+                    Click(form, "btnConn");
+                    Form box = null;
+                    Until(() => (box = Ui(form, () => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible))) != null);
+                    if (Ui(box, () => Texts(box)).Any(t => t.Contains(sel.notice_err_ping_01)) && Ui(form, () => !Button(form, "btnConn").Enabled))
+                    {
+                        noticesShownWithConnectDisabled++;
+                    }
+                    Ui(box, () => box.Close());
+                    Until(() => Ui(form, () => Button(form, "btnConn").Enabled));
+                    // Mono leaves a closed message box undisposed; its finalizer would lay out the dialog
+                    // after the dialog's images are gone.
+                    Ui(form, () => box.Dispose());
+                }
                 entryKept = Ui(form, () => form.Controls["textBox"].Visible);
                 Click(form, "btnNotConn");
                 listBack = Ui(form, () => form.Controls["lvSelectTarget"].Visible && !form.Controls["textBox"].Visible);
                 Click(form, "btnCancel");
             });
-            Assert.Contains(boxTexts, t => t.Contains(sel.notice_err_ping_01));
-            Assert.True(disabledWhileShown);
+            Assert.Equal(2, noticesShownWithConnectDisabled);
             Assert.True(entryKept);
             Assert.True(listBack);
         }
@@ -251,7 +256,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job8_AnotherProgramOnTheReplyPortStopsTheSearch()
+        public void Job8_AnotherProgramOnTheReplyPortStopsTheSearchAndTheReadyWait()
         {
             int searches = Count("S0001", "REQ HOSTNAME");
             ProcessStartInfo hold = new ProcessStartInfo("python3",
@@ -264,6 +269,10 @@ namespace SelectorTests
                 {
                     Assert.Equal("bound", holder.StandardOutput.ReadLine());
                     Assert.Equal("", Show(sel, () => sel.ShowSelector(null, Cmd), form => CloseWhen(form, sel.notice_addr_use_01)));
+                    // The ready wait of a launch on a typed address cannot take the port either.
+                    Selector waiting = new Selector();
+                    waiting.AppWakeupReady(AnyEP, "198.51.100.2");
+                    Until(() => FormOf(waiting).Controls["label1"].Text == waiting.notice_tout_01);
                 }
                 finally
                 {
