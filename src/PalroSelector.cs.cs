@@ -239,7 +239,7 @@ public class PalroSelector
 		launcherCmd  = appLauncherCmd;
 		// ShowDialog blocks until the form closes. The search thread started above fills the list
 		// while the dialog is open.
-		mainForm.ShowDialog((IWin32Window)appForm);
+		mainForm.ShowDialog(appForm);
 
 		palroRet = mainForm.GetSelectedPalro();
 		usedNetEP = mainForm.GetEndPoint();
@@ -270,7 +270,7 @@ public class PalroSelector
 			mainForm.SetListIcon(listIcon);
 			
 		launcherCmd  = appLauncherCmd;
-		mainForm.ShowDialog((IWin32Window)appForm);
+		mainForm.ShowDialog(appForm);
 
 		palroRet = mainForm.GetSelectedPalro();
 		usedNetEP = mainForm.GetEndPoint();

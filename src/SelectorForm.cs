@@ -115,16 +115,16 @@ namespace PalroSelector
                     // 0 grey, 1 searching/found, 2 launched, and 3 restores the icon saved by
                     // SetLastIcon. Any other value leaves the image unchanged.
                     case 0:
-                        pictureBox1.Image = (Image)Properties.Resources.palroledgr;
+                        pictureBox1.Image = Properties.Resources.palroledgr;
                         break;
                     case 1:
-                        pictureBox1.Image =  (Image)Properties.Resources.palroleds;
+                        pictureBox1.Image =  Properties.Resources.palroleds;
                         break;
                     case 2:
-                        pictureBox1.Image = (Image)Properties.Resources.palroled;
+                        pictureBox1.Image = Properties.Resources.palroled;
                         break;
                     case 3:
-                        pictureBox1.Image = (Image)lastIcon;
+                        pictureBox1.Image = lastIcon;
                         break;
                     default:
                         break;
@@ -173,7 +173,7 @@ namespace PalroSelector
                 // not the bitmap that was passed in.
                 if (icon != null)
                 {
-                    pictureBox1.Image = (Image)Properties.Resources.palroleds;
+                    pictureBox1.Image = Properties.Resources.palroleds;
                 }
             }
         }
@@ -484,7 +484,7 @@ namespace PalroSelector
                 if (lvSelectTarget.Items.Count > 0 && !mainClass.bIsPreset)
                 {
                     SetDescription(mainClass.notice_find_01, mainClass.notice_find_02, mainClass.notice_find_03);
-                    pictureBox1.Image = (Image)Properties.Resources.palroleds;
+                    pictureBox1.Image = Properties.Resources.palroleds;
                 }
             }
         }
@@ -510,7 +510,7 @@ namespace PalroSelector
                 launchApp = true;
                 (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                 // OK
-                pictureBox1.Image = (Image)Properties.Resources.palroled;
+                pictureBox1.Image = Properties.Resources.palroled;
                 mainClass.AppWakeupReady(selectedEP, strIP);
             }
             else if (ret == 1)
@@ -521,7 +521,7 @@ namespace PalroSelector
             {
                 launchApp = true;
                 (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
-                pictureBox1.Image = (Image)Properties.Resources.palroled;
+                pictureBox1.Image = Properties.Resources.palroled;
                 mainClass.AppWakeupReady(selectedEP, strIP);
 
             }
@@ -547,7 +547,7 @@ namespace PalroSelector
         /// <param name="lastBitmap"></param>
         public void SetLastIcon(Bitmap lastBitmap)
         {
-            pictureBox1.Image = (Image)lastBitmap;
+            pictureBox1.Image = lastBitmap;
             lastIcon = lastBitmap;
         }
 
@@ -619,7 +619,7 @@ namespace PalroSelector
                     launchApp = true;
                     (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                     // OK
-                    pictureBox1.Image = (Image)Properties.Resources.palroled;
+                    pictureBox1.Image = Properties.Resources.palroled;
                     mainClass.AppWakeupReady(selectedEP, selectedPalro);
                 }
                 else if (ret == 1)
@@ -632,7 +632,7 @@ namespace PalroSelector
                     launchApp = true;
                     (thrdKeepAlive = new Thread(callback_KeepAilve) { IsBackground = true }).Start();
                     // OK ただしソフトアプリ配布の際に送られてくる
-                    pictureBox1.Image = (Image)Properties.Resources.palroled;
+                    pictureBox1.Image = Properties.Resources.palroled;
                 }
                 else
                 {
@@ -653,7 +653,7 @@ namespace PalroSelector
             }
             else
             {
-                pictureBox1.Image = (Image)Properties.Resources.palroledgr;
+                pictureBox1.Image = Properties.Resources.palroledgr;
                 lvSelectTarget.Enabled = false;
                 btnCancel.Enabled = true;
                 this.CancelButton = btnCancel;
@@ -783,7 +783,7 @@ namespace PalroSelector
             mainClass.SearchCancel();
 
             SetDescription("PALROを探しています。", "", "");
-            pictureBox1.Image = (Image)Properties.Resources.palroledgr;
+            pictureBox1.Image = Properties.Resources.palroledgr;
 
             mainClass.SearchPalro();
         }
