@@ -531,7 +531,7 @@ public class PalroSelector
 			using Socket	sock		= new Socket(AddressFamily.InterNetwork,SocketType.Dgram,ProtocolType.Udp);
 			sock.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.Broadcast, 1);
 			sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, 1);
-			IPEndPoint sendEndPoint1 = new IPEndPoint(addressInformation.Address, palroPort);
+			IPEndPoint localEndPoint = new IPEndPoint(addressInformation.Address, palroPort);
 			try
 			{
 				// Replies come back to selectorPort, not to the sending socket, so this listener
@@ -546,7 +546,7 @@ public class PalroSelector
 					// Binding the sender to this local address makes the broadcast leave through
 					// this interface. The same endpoint is stored in each found entry as
 					// selectedEP and later passed to the request methods as useEP.
-					sock.Bind(sendEndPoint1);
+					sock.Bind(localEndPoint);
 					int tryCount;
 					// Ten broadcasts, 100 ms apart, give about one second of sending before any
 					// reply is read. Replies that arrive during this time wait in the listener's
@@ -573,7 +573,7 @@ public class PalroSelector
 								
 							if(bIsValid == false)continue;
 
-							tempEntry.selectedEP = sendEndPoint1;
+							tempEntry.selectedEP = localEndPoint;
 
 							bool bListFlag = false;
 																				
@@ -1134,9 +1134,9 @@ public class PalroSelector
 			}
 			recvSock.Close();
 		}
-		catch(Exception exKaiseki)
+		catch(Exception exSocket)
 		{
-			Console.WriteLine(exKaiseki.Message);
+			Console.WriteLine(exSocket.Message);
 			mainForm.SetDescription(notice_tout_01, notice_tout_02, notice_tout_03, null);
 			mainForm.SetFromStyleDirectLaunchEndFailure();
 		}

@@ -65,7 +65,7 @@ namespace PalroSelector
         private static TraceSource tracelog = new TraceSource("PalroSelectorFW");
         
         private bool bISTextClick;
-        private List<string> palroMAC = new List<string>();
+        private List<string> palroSerialNos = new List<string>();
 
         private delegate void AddPalroListDelegate(ArrayList palroList);
         private delegate void EnableCancelDelegate();
@@ -364,7 +364,7 @@ namespace PalroSelector
             if (InvokeRequired)
             {
                 // 設定ダイアログ表示スレッドからUIスレッドへの復帰
-                Invoke(new EnableCancelDelegate(EnableOKBtn));
+                Invoke(new EnableOKDelegate(EnableOKBtn));
             }
             else
             {
@@ -451,7 +451,7 @@ namespace PalroSelector
                     tmpLVItem.hostIP = tmpEntry.selectedEP;
 
                     // PALRO重複チェック
-                    if (!palroMAC.Contains(tmpEntry.strSerialNo))
+                    if (!palroSerialNos.Contains(tmpEntry.strSerialNo))
                     {
                         // 前回ソフト選択時のPALROだったか
                         if (lastSelectPalro == tmpLVItem.SubItems[(int)lastSelectType].Text)
@@ -476,7 +476,7 @@ namespace PalroSelector
                         {
                             lvSelectTarget.Items.Add(tmpLVItem);
                         }
-                        palroMAC.Add(tmpEntry.strSerialNo);
+                        palroSerialNos.Add(tmpEntry.strSerialNo);
                     }
                 }
 
@@ -779,7 +779,7 @@ namespace PalroSelector
             // The list and the serial-number set are cleared together. Clearing only one would
             // either let duplicates appear or wrongly hide robots.
             lvSelectTarget.Items.Clear();
-            palroMAC.Clear();
+            palroSerialNos.Clear();
             mainClass.SearchCancel();
 
             SetDescription("PALROを探しています。", "", "");
@@ -904,15 +904,15 @@ namespace PalroSelector
                 // lvメッセージ作成
                 try
                 {
-                    string json = "REQ ALIVE";
-                    byte[] jsonByte = Encoding.UTF8.GetBytes(json);
+                    string aliveMsg = "REQ ALIVE";
+                    byte[] aliveBytes = Encoding.UTF8.GetBytes(aliveMsg);
                     // The frame header is four bytes: the first is the total length (payload plus
                     // this header), and the other three are zero. For "REQ ALIVE" that is 9 + 4 =
                     // 13. Convert.ToByte throws once the total passes 255, so a longer payload
                     // needs a wider length field.
-                    byte[] header = { Convert.ToByte(jsonByte.Length + 4), Convert.ToByte(0), Convert.ToByte(0), Convert.ToByte(0) };
+                    byte[] header = { Convert.ToByte(aliveBytes.Length + 4), Convert.ToByte(0), Convert.ToByte(0), Convert.ToByte(0) };
                     // The four header bytes are followed by the UTF-8 payload with no terminator.
-                    byte[] sendData = Enumerable.Empty<byte>().Concat(header).Concat(jsonByte).ToArray();
+                    byte[] sendData = Enumerable.Empty<byte>().Concat(header).Concat(aliveBytes).ToArray();
 
                     if (netStrmlv == null)
                     {
