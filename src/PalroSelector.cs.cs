@@ -641,10 +641,9 @@ public class PalroSelector
 				// Error:10048
 				// TCP/IPのポートが占有されており、新しくソケットを開くことが出来ない。
 				Console.WriteLine(exSendSocket.ErrorCode.ToString() + ":" + exSendSocket.Message);
-				// 10048 is the Windows socket error for an address already in use. Only when
-				// another process holds selectorPort does the search stop; a port held by this
-				// process counts as free.
-				if(exSendSocket.ErrorCode == 10048)
+				// Only when another process holds selectorPort does the search stop; a port held by
+				// this process counts as free.
+				if(exSendSocket.ErrorCode == (int)SocketError.AddressAlreadyInUse)
 				{
 					//ブロードキャスト用ポートを使用しているプロセスを調べる。
 					List<Processes.ProcessPort> ProcessPortList = Processes.ProcessPortHelper.GetCurrentProccessPort(selectorPort);

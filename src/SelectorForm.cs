@@ -935,7 +935,6 @@ namespace PalroSelector
 
                 // Ansチェック
                 fullResponseData = new byte[0];
-                responseData = new byte[0];
 
                 // The read waits up to 10 seconds for the reply. A timeout or read error is only
                 // logged, and the loop goes on to the next interval.
