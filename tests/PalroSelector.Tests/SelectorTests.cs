@@ -29,7 +29,7 @@ namespace SelectorTests
         private readonly Selector sel = new Selector();
 
         [Fact]
-        public void Job1_SearchListsEachRobotOnceWithOtherLast()
+        public void SearchListsEachRobotOnceWithOtherLast()
         {
             string[] serials = null;
             string[] names = null;
@@ -60,7 +60,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job2_OkLaunchesTheChosenRobotAndTheGettersDescribeIt()
+        public void OkLaunchesTheChosenRobotAndTheGettersDescribeIt()
         {
             int sent = Count("S0002", Cmd);
             string shownAtCallback = null;
@@ -87,7 +87,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job3_TypedAddressIsPingedLaunchedAndItsReadyAnswered()
+        public void TypedAddressIsPingedLaunchedAndItsReadyAnswered()
         {
             sel.SetApplicationPort(50080);
             int sent = Count("S0002", Cmd);
@@ -113,7 +113,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job3_UnansweredOrUnparsableAddressShowsAMessageAndKeepsTheEntry()
+        public void UnansweredOrUnparsableAddressShowsAMessageAndKeepsTheEntry()
         {
             int noticesShownWithConnectDisabled = 0;
             bool entryKept = false, listBack = false;
@@ -148,7 +148,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job4_ResearchListsTheRobotsAgainAndCloseReturnsEmpty()
+        public void ResearchListsTheRobotsAgainAndCloseReturnsEmpty()
         {
             int cleared = -1;
             string[] again = null;
@@ -167,7 +167,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job5_DirectLaunchStartsTheRobotWithThatSerialInTheCompactDialog()
+        public void DirectLaunchStartsTheRobotWithThatSerialInTheCompactDialog()
         {
             int sent = Count("S0001", Cmd);
             bool compact = false;
@@ -180,7 +180,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job5_DirectLaunchOfAnUnknownSerialShowsLost()
+        public void DirectLaunchOfAnUnknownSerialShowsLost()
         {
             string ret = Show(sel, () => sel.ShowSelector(null, Cmd, false, "S9999"),
                               form => CloseWhen(form, sel.notice_lost_01));
@@ -188,7 +188,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job6_DefaultRobotIsListedFirstAndSelected()
+        public void DefaultRobotIsListedFirstAndSelected()
         {
             sel.SetDefaultPalro(LastSelectType.SerialNo, "S0004");
             string first = null;
@@ -205,7 +205,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job6_NoLauncherForTheDefaultRobotAndAnEmptyCommandSendNothing()
+        public void NoLauncherForTheDefaultRobotAndAnEmptyCommandSendNothing()
         {
             int heard1 = Requests("S0001"), heard2 = Requests("S0002");
             sel.SetDefaultPalro(LastSelectType.SerialNo, "S0001");
@@ -217,14 +217,14 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job7_CheckAuthThenRequestAuthWithTheRobotsCode()
+        public void CheckAuthThenRequestAuthWithTheRobotsCode()
         {
             Assert.Equal(0, sel.CheckAuth(AnyEP, "198.51.100.2", "S0001"));
             Assert.Equal(0, sel.RequestAuth(AnyEP, "198.51.100.2", "S0001", "1234"));
         }
 
         [Fact]
-        public void Job7_AuthReturnCodesFollowTheRobotsAnswer()
+        public void AuthReturnCodesFollowTheRobotsAnswer()
         {
             const string ip = "198.51.100.3";
             Assert.Equal(2, sel.RequestAuth(AnyEP, ip, "S0002", "0000"));
@@ -241,7 +241,7 @@ namespace SelectorTests
         [InlineData("S0004", "notice_olds_01")]
         [InlineData("S0005", "notice_olds_01")]
         [InlineData("S0006", null)]
-        public void Job2_EachLaunchAnswerShowsItsNotice(string serial, string notice)
+        public void EachLaunchAnswerShowsItsNotice(string serial, string notice)
         {
             string expected = notice == null ? null : (string)typeof(Selector).GetField(notice).GetValue(sel);
             string ip = Show(sel, () => sel.ShowSelector(null, Cmd, false, serial), form =>
@@ -256,7 +256,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job8_AnotherProgramOnTheReplyPortStopsTheSearchAndTheReadyWait()
+        public void AnotherProgramOnTheReplyPortStopsTheSearchAndTheReadyWait()
         {
             int searches = Count("S0001", "REQ HOSTNAME");
             ProcessStartInfo hold = new ProcessStartInfo("python3",
@@ -283,7 +283,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job9_KeepAliveRunsUntilTheEndFlag()
+        public void KeepAliveRunsUntilTheEndFlag()
         {
             // Ends the keep-alive threads of earlier tests.
             SelectorForm.m_bEndFlag = true;
@@ -307,7 +307,7 @@ namespace SelectorTests
         }
 
         [Fact]
-        public void Job10_InfoIconOpensTheVersionForm()
+        public void InfoIconOpensTheVersionForm()
         {
             string[] info = null;
             Show(sel, () => sel.ShowSelector(null, Cmd), form =>
